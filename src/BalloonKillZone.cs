@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class BalloonKillZone : MonoBehaviour
+{
+    private void OnTriggerEnter2D(Collider2D other)
+    {
+        var player = other.gameObject.GetComponent<TNetFxxker>();
+        if (player != null)
+        {
+
+            player.tno.Send("BeKilled", TNet.Target.All, player.lastTouchUid);
+
+        }
+
+    }
+
+}

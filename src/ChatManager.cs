@@ -1,0 +1,7 @@
+using Nakama;
+using UnityEngine;
+using UnityGifDecoder;
+
+public class ChatManager : Singleton<ChatManager>
+{
+}
