@@ -13,6 +13,8 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
     public string bizId = "YOUR_BIZ_ID";
     public string bizType = "3";
     public string key = "YOUR_SECRET_KEY"; //密钥
+    public string fcmUrl = "https://fcm.kingcheergame.cn/fcm/open/v1";
+    public string holidayUrl = "https://timor.tech/api/holiday/info/";
     public bool isYoung;
 
     public float checkyYoungTime = 6; //检查年轻人时间6秒一次
@@ -90,7 +92,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
 
     public IEnumerator CheckYoungDate()
     {
-        UnityWebRequest www = UnityWebRequest.Get("https://timor.tech/api/holiday/info/");
+        UnityWebRequest www = UnityWebRequest.Get(holidayUrl);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
         {
@@ -189,7 +191,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
             cpUid, bizId, bizType, timestamp, name, idCard, hash);
 
 
-        UnityWebRequest www = UnityWebRequest.Get("https://fcm.kingcheergame.cn/fcm/open/v1/auth?" + query);
+        UnityWebRequest www = UnityWebRequest.Get(fcmUrl + "/auth?" + query);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
         {
@@ -265,7 +267,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
             cpUid, bizId, bizType, timestamp, hash);
         Debug.Log(query);
 
-        UnityWebRequest www = UnityWebRequest.Get("https://fcm.kingcheergame.cn/fcm/open/v1/query?" + query);
+        UnityWebRequest www = UnityWebRequest.Get(fcmUrl + "/query?" + query);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
         {

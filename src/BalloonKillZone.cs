@@ -4,7 +4,7 @@ public class BalloonKillZone : MonoBehaviour
 {
     private void OnTriggerEnter2D(Collider2D other)
     {
-        var player = other.gameObject.GetComponent<TNetFxxker>();
+        var player = other.gameObject.GetComponent<TNetBalloonPlayer>();
         if (player != null)
         {
 

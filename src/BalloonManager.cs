@@ -1,10 +1,14 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class BalloonManager : Singleton<BalloonManager>
 {
     public TNetBalloonPlayer myPlayer;
     void Awake()
     {
+    }
+
+    public bool canRevive()
+    {
+        return myPlayer != null && myPlayer.reviveCount > 0;
     }
 }

@@ -57,6 +57,15 @@ public class BalloonPlayer : MonoBehaviour
         this.weapon = weapon;
     }
 
+    public void DestoryWeapon()
+    {
+        if (weapon)
+        {
+            Destroy(weapon.gameObject);
+        }
+        weapon = null;
+    }
+
     public void AddBalloon(Rigidbody2D balloon)
     {
         balloons.Add(balloon);

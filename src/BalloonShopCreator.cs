@@ -48,7 +48,7 @@ public class BalloonShopCreator : MonoBehaviour
             {
                 if (characterObj != null)
                 {
-                    characterObj.GetComponent<Fxxker>().DestoryWeapon();
+                    characterObj.GetComponent<BalloonPlayer>().DestoryWeapon();
                     Destroy(characterObj);
                 }
 
@@ -66,7 +66,7 @@ public class BalloonShopCreator : MonoBehaviour
         {
             if (characterObj != null)
             {
-                characterObj.GetComponent<Fxxker>().DestoryWeapon();
+                characterObj.GetComponent<BalloonPlayer>().DestoryWeapon();
                 Destroy(characterObj);
             }
             return;
@@ -81,7 +81,7 @@ public class BalloonShopCreator : MonoBehaviour
                 var itemAsset = Resources.Load(product1.prefabPath);
                 var fxxker = Instantiate(itemAsset, transform.position, Quaternion.Euler(new Vector3(0, 0, -60))) as GameObject;
                 fxxker.transform.localScale = Vector3.one * 1.44f;
-                var fx = characterObj.GetOrAddComponent<Fxxker>();
+                var fx = characterObj.GetOrAddComponent<BalloonPlayer>();
                 fx.DestoryWeapon();
                 fx.SetWeapon(fxxker.GetComponent<Rigidbody2D>());
                 lastProductDic[product1.category] = product1;

@@ -1,6 +1,5 @@
 using Nakama;
 using UnityEngine;
-using UnityGifDecoder;
 
 public class ChatManager : Singleton<ChatManager>
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Nakama;
 using UnityEngine;
-using UnityGifDecoder;
 
 public class FriendManager : Singleton<FriendManager>
 {

@@ -5,7 +5,7 @@ public class KillZone : MonoBehaviour
 {
 	private void OnTriggerEnter2D(Collider2D other)
 	{
-		TNetFxxker component = other.gameObject.GetComponent<TNetFxxker>();
+		TNetBalloonPlayer component = other.gameObject.GetComponent<TNetBalloonPlayer>();
 		if (component != null)
 		{
 			// Target.All also runs BeKilled locally; the kill is credited to lastTouchUid.

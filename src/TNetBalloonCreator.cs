@@ -90,7 +90,7 @@ public class TNetBalloonCreator : TNBehaviour
         {
             foreach (var item in objs)
             {
-                if (item.GetComponent<BotFxxker>() != null)
+                if (item.GetComponent<BotBalloonPlayer>() != null)
                 {
                     TNet.UnityTools.DestroySelf(item);
                     break;

@@ -134,8 +134,8 @@ public class TNetBalloonPlayer : BalloonPlayer
         {
             if (fxxker.isMine)
             {
-                var player = fxxker.GetComponent<TNetFxxker>();
-                fxxker.Send("SetScore", Target.AllSaved,player.score+10+Mathf.RoundToInt(score*0.1f));
+                var player = fxxker.GetComponent<TNetBalloonPlayer>();
+                fxxker.Send("SetScore", Target.AllSaved,player.score+10+Mathf.RoundToInt(score*0.1f),player.kill+1);
             }
         }
         if (tno.isMine)
@@ -143,7 +143,7 @@ public class TNetBalloonPlayer : BalloonPlayer
             if(isBot){
                 tno.DestroySelf();
 
-            }else if(Singleton<FxxkerManager>.Instance.canRevive()){
+            }else if(Singleton<BalloonManager>.Instance.canRevive()){
                 GameEventMessage.SendEvent("NeedRevive");
             }else{
                 GameOver();

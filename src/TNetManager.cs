@@ -1,8 +1,6 @@
 using TNet;
 using UnityEngine;
-using DG.Tweening;
 using Doozy.Engine;
-using NativeWebsocket;
 using UniRx.Triggers;
 using UniRx;
 using System;

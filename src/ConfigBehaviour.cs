@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public abstract class ConfigBehaviour : MonoBehaviour
+{
+    public abstract void Configure();
+
+    private void Awake()
+    {
+        Configure();
+    }
+}
