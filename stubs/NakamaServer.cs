@@ -145,7 +145,7 @@ namespace Stubs
 
         private static object User(Account a) => new { a.id, a.username, a.display_name, a.avatar_url };
 
-        private static string Json(object value) => JsonSerializer.Serialize(value, new JsonSerializerOptions { IncludeFields = true });
+        private static string Json(object value) => JsonSerializer.Serialize(value, new JsonSerializerOptions { IncludeFields = true, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull });
 
         private static string Base64Url(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 

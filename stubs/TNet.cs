@@ -183,7 +183,7 @@ namespace TNet
             catch (SocketException e)
             {
                 client.Dispose();
-                onError?.Invoke(e.Message);
+                onError?.Invoke(new SocketException((int)e.SocketErrorCode).Message);
                 return;
             }
             finally

@@ -208,19 +208,17 @@ namespace UnityEngine
 
     public class Rigidbody2D : Component
     {
-        private Vector2 force;
         public float mass = 1;
         public Vector2 velocity;
         public float angularVelocity;
         public float rotation;
         public Vector2 position { get => transform.position; set => transform.position = value; }
 
-        public void AddForce(Vector2 f) => force += f;
+        /// <summary>The force acts over one fixed step.</summary>
+        public void AddForce(Vector2 force) => velocity += force / mass * Time.fixedDeltaTime;
 
         internal void Step(float dt)
         {
-            velocity += force / mass * dt;
-            force = Vector2.zero;
             transform.position += (Vector3)(velocity * dt);
             rotation += angularVelocity * dt;
         }
