@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Doozy.Engine;
+using Doozy.Engine.UI;
 using Stubs;
 using UnityEngine;
 using Xunit;
@@ -8,24 +12,21 @@ using Xunit;
 /// <summary>Each test starts from an empty scene on this thread, with the servers it asks for.</summary>
 public abstract class Scene : IDisposable
 {
-    private NakamaServer nakama;
-    private AntiAddictionServer fcm;
+    protected NakamaServer nakama;
+    protected AntiAddictionServer fcm;
     private HolidayServer holiday;
+    protected readonly List<string> events = new List<string>();
 
     protected Scene()
     {
         Engine.Reset();
+        Message.AddListener<GameEventMessage>(m => events.Add(m.EventName));
     }
 
-    protected NakamaServer Nakama()
+    protected void Servers()
     {
         nakama = new NakamaServer();
         NakamaManager.Instance.port = nakama.Port;
-        return nakama;
-    }
-
-    protected AntiAddictionServer AntiAddiction()
-    {
         fcm = new AntiAddictionServer("biz", "secret");
         holiday = new HolidayServer();
         var manager = AntiAddictionManager.Instance;
@@ -33,16 +34,31 @@ public abstract class Scene : IDisposable
         manager.key = "secret";
         manager.fcmUrl = fcm.Url + "fcm/open/v1";
         manager.holidayUrl = holiday.Url + "api/holiday/info/";
-        return fcm;
+    }
+
+    /// <summary>Logs this device in, as the login button does, and waits for the holiday check.</summary>
+    protected Nakama.IApiUser Login()
+    {
+        if (nakama == null) Servers();
+        var login = LoginManager.Instance.LoginAsync();
+        Run(() => login.IsCompleted && !AntiAddictionManager.Instance.isCheckingYoungDate);
+        login.GetAwaiter().GetResult();
+        return GameDataManager.Instance.user;
     }
 
     protected static void Run(Func<bool> condition) => Assert.True(Engine.RunUntil(condition), "timed out");
 
+    protected static UIPopup Popup(string name) => UIPopup.VisiblePopups.LastOrDefault(p => p.PopupName == name);
+
+    protected static bool Shown(string text) => UIPopup.VisiblePopups.Any(p => p.Data.Labels.Contains(text));
+
+    protected static string Tips() => Popup("Tips")?.Data.Labels[0];
+
     public void Dispose()
     {
+        Engine.Reset();
         nakama?.Dispose();
         fcm?.Dispose();
         holiday?.Dispose();
-        Engine.Reset();
     }
 }
