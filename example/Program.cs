@@ -111,7 +111,7 @@ public static class Program
         var bots = GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<BotBalloonPlayer>()).Where(b => b != null).ToArray();
         Say($"in channel {TNet.TNManager.lastChannelID}: {me.displayName} and bots {string.Join(", ", bots.Select(b => b.displayName))}");
         Object.FindObjectOfType<VariableJoystick>().Horizontal = -1;
-        Engine.Run(30);
+        Engine.Run(300);
         Say($"{me.displayName} at {me.transform.position}");
         var bot = bots[0];
         me.weapon.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(bot.gameObject));

@@ -254,11 +254,11 @@ namespace TNet
                 return;
             }
             isJoiningChannel = true;
-            if (leaveCurrentChannel)
-                foreach (var other in channels.Where(c => c != ch).ToList()) Leave(other);
             serverChannels[ch.id] = ch;
             if (!ch.players.Contains(me)) ch.players.Add(me);
             if (!channels.Contains(ch)) channels.Add(ch);
+            if (leaveCurrentChannel)
+                foreach (var other in channels.Where(c => c != ch).ToList()) Leave(other);
             lastChannelID = ch.id;
             isJoiningChannel = false;
             onJoinChannel?.Invoke(ch.id, true, null);
