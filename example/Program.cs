@@ -138,7 +138,8 @@ public static class Program
 
     private static UIPopup Popup(string name) => UIPopup.VisiblePopups.LastOrDefault(p => p.PopupName == name);
 
-    private static int FreePort()
+    /// <summary>A TCP port on this machine that nothing listens on.</summary>
+    public static int FreePort()
     {
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();

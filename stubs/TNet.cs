@@ -87,7 +87,7 @@ namespace TNet
 
     public static class TNServerInstance
     {
-        public enum Type { Lan, Udp, Tcp }
+        public enum Type { Udp, Tcp }
 
         private static TcpListener listener;
         public static bool isActive { get; private set; }

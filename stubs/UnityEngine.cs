@@ -30,7 +30,6 @@ namespace UnityEngine
             else if (obj != null) obj.destroyed = true;
         }
 
-        public static Object Instantiate(Object original) => Engine.Clone(original, null);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent = null)
         {

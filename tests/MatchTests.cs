@@ -17,15 +17,6 @@ public class MatchTests : Scene
         tnet = TNetManager.Instance;
     }
 
-    private static int FreePort()
-    {
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     private static GameObject[] Players() => GameObject.FindGameObjectsWithTag("Player");
 
     /// <summary>Logs in, picks products (or none), quick-plays on the virtual server and waits for the full channel.</summary>
@@ -46,7 +37,7 @@ public class MatchTests : Scene
     [Fact]
     public void RefusedConnectFallsBackToVirtualServerOtherErrorsOnlyLog()
     {
-        tnet.serverAddress = "127.0.0.1:" + FreePort();
+        tnet.serverAddress = "127.0.0.1:" + Program.FreePort();
         tnet.StartOrConnectServer();
         Assert.True(tnet.IsServerActive() && tnet.IsConnected());
         tnet.ServerStop();
@@ -62,7 +53,7 @@ public class MatchTests : Scene
     [Fact]
     public void LanServerListensAndIsListed()
     {
-        tnet.serverTcpPort = FreePort();
+        tnet.serverTcpPort = Program.FreePort();
         tnet.StartLANServer();
         Assert.True(tnet.IsServerActive() && tnet.IsConnected());
         Assert.Equal(tnet.serverTcpPort, tnet.GetLanServerList().list[0].internalAddress.Port);
