@@ -310,12 +310,8 @@ namespace TNet
             creatingChannelID = channelID;
             try
             {
-                var go = (GameObject)rcc.Invoke(null, new object[] { Resources.Load(path) as GameObject }.Concat(args).ToArray());
+                var go = (GameObject)Engine.Invoke(rcc, null, new object[] { Resources.Load(path) as GameObject }.Concat(args).ToArray());
                 if (go.GetComponent<TNObject>() == null) go.AddComponent<TNObject>();
-            }
-            catch (TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
             finally
             {
@@ -365,21 +361,12 @@ namespace TNet
         {
             if (target == Target.Others || target == Target.OthersSaved) return; // no other player runs in this process
             foreach (var c in gameObject.components.ToList())
-                for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-                {
-                    var m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(x => x.Name == rfcName && x.IsDefined(typeof(RFC)));
-                    if (m == null) continue;
-                    try
-                    {
-                        m.Invoke(c, args);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                    }
-                    return;
-                }
+            {
+                var m = Engine.FindMethod(c.GetType(), x => x.Name == rfcName && x.IsDefined(typeof(RFC)));
+                if (m == null) continue;
+                Engine.Invoke(m, c, args);
+                return;
+            }
             Debug.LogError("No RFC " + rfcName + " on " + name);
         }
 

@@ -529,15 +529,25 @@ namespace UnityEngine
             var argc = arg == null ? 0 : 1;
             var key = (c.GetType(), name, argc);
             if (!methods.TryGetValue(key, out var m))
-            {
-                for (var t = c.GetType(); m == null && t != typeof(Component); t = t.BaseType)
-                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == argc);
-                methods[key] = m;
-            }
+                methods[key] = m = FindMethod(c.GetType(), x => x.Name == name && x.GetParameters().Length == argc);
+            return m == null ? null : Invoke(m, c, argc == 0 ? null : new[] { arg });
+        }
+
+        /// <summary>The first instance method, of any visibility, that matches, looking from the type up to Component.</summary>
+        internal static MethodInfo FindMethod(Type type, Func<MethodInfo, bool> match)
+        {
+            MethodInfo m = null;
+            for (var t = type; m == null && t != typeof(Component); t = t.BaseType)
+                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(match);
+            return m;
+        }
+
+        /// <summary>Invokes by reflection, throwing what the method threw.</summary>
+        internal static object Invoke(MethodInfo m, object target, object[] args)
+        {
             try
             {
-                return m?.Invoke(c, argc == 0 ? null : new[] { arg });
+                return m.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {

@@ -63,6 +63,7 @@ namespace UnityEngine.Networking
         internal bool Poll()
         {
             if (!request.IsCompleted) return false;
+            if (responseCode != 0 || isNetworkError) return true;
             if (request.IsCompletedSuccessfully)
             {
                 responseCode = (long)request.Result.StatusCode;
