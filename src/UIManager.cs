@@ -4,22 +4,25 @@ public class UIManager : Singleton<UIManager>
 {
     public void ShowTips(string text)
     {
-        var popup = UIPopup.GetPopup("Tips");
-        popup.Data.SetLabelsTexts(text);
-        popup.Show();
+        ShowPopup("Tips", text);
     }
 
     public UIPopup ShowConfirm(string text)
     {
-        var popup = UIPopup.GetPopup("Confirm");
-        popup.Data.SetLabelsTexts(text);
-        popup.Show();
-        return popup;
+        return ShowPopup("Confirm", text);
     }
 
     public UIPopup ShowPopup(string popupName)
     {
         var popup = UIPopup.GetPopup(popupName);
+        popup.Show();
+        return popup;
+    }
+
+    private UIPopup ShowPopup(string popupName, string text)
+    {
+        var popup = UIPopup.GetPopup(popupName);
+        popup.Data.SetLabelsTexts(text);
         popup.Show();
         return popup;
     }
@@ -37,9 +40,7 @@ public class UIManager : Singleton<UIManager>
 
     public void ShowLoading(string text)
     {
-        var popup = UIPopup.GetPopup("Loading");
-        popup.Data.SetLabelsTexts(text);
-        popup.Show();
+        ShowPopup("Loading", text);
     }
 
     public void HideLoading()

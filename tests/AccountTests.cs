@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using Doozy.Engine;
 using Doozy.Engine.UI;
 using UnityEngine;
@@ -7,12 +6,6 @@ using Xunit;
 
 public class AccountTests : Scene
 {
-    private static void Wait(Task task)
-    {
-        Run(() => task.IsCompleted);
-        task.GetAwaiter().GetResult();
-    }
-
     [Fact]
     public void LoginSetsUserConnectsSocketAndChecksAntiAddiction()
     {

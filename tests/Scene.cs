@@ -40,10 +40,15 @@ public abstract class Scene : IDisposable
     protected Nakama.IApiUser Login()
     {
         if (nakama == null) Servers();
-        var login = LoginManager.Instance.LoginAsync();
-        Run(() => login.IsCompleted && !AntiAddictionManager.Instance.isCheckingYoungDate);
-        login.GetAwaiter().GetResult();
+        Wait(LoginManager.Instance.LoginAsync());
+        Run(() => !AntiAddictionManager.Instance.isCheckingYoungDate);
         return GameDataManager.Instance.user;
+    }
+
+    protected static void Wait(System.Threading.Tasks.Task task)
+    {
+        Run(() => task.IsCompleted);
+        task.GetAwaiter().GetResult();
     }
 
     protected static void Run(Func<bool> condition) => Assert.True(Engine.RunUntil(condition), "timed out");
