@@ -92,7 +92,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
 
     public IEnumerator CheckYoungDate()
     {
-        UnityWebRequest www = UnityWebRequest.Get(holidayUrl);
+        using UnityWebRequest www = UnityWebRequest.Get(holidayUrl);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
         {
@@ -191,7 +191,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
             cpUid, bizId, bizType, timestamp, name, idCard, hash);
 
 
-        UnityWebRequest www = UnityWebRequest.Get(fcmUrl + "/auth?" + query);
+        using UnityWebRequest www = UnityWebRequest.Get(fcmUrl + "/auth?" + query);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
         {
@@ -207,10 +207,10 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
                 if (data.head.responseCode.Equals("00000")) //认证成功
                 {
                     Debug.Log("success!!!!");
-                    int birthday_year = int.Parse(idCard.Substring(6, 4));
+                    DateTime birthday = DateTime.ParseExact(idCard.Substring(6, 8), "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
                     startTime = DateTime.Now;
 
-                    if (startTime.Year - birthday_year < 18)
+                    if (startTime.AddYears(-18) < birthday)
                     {
                         isYoung = true;
                         PlayerPrefs.SetInt(autiAddictionStatePrefName, 1);
@@ -267,8 +267,9 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
             cpUid, bizId, bizType, timestamp, hash);
         Debug.Log(query);
 
-        UnityWebRequest www = UnityWebRequest.Get(fcmUrl + "/query?" + query);
+        using UnityWebRequest www = UnityWebRequest.Get(fcmUrl + "/query?" + query);
         yield return www.SendWebRequest();
+        UIManager.Instance.HideLoading();
         if (www.isNetworkError || www.isHttpError)
         {
             UIManager.Instance.ShowTips("网络连接错误");
@@ -282,11 +283,11 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
                 Debug.Log(jsonStr);
                 if (data.head.responseCode.Equals("00000")) //审核成功
                 {
-                    int birthday_year =
-                        int.Parse(PlayerPrefs.GetString(idCardPrefName).Substring(6, 4)); //获取身份证年月日
+                    DateTime birthday = DateTime.ParseExact(PlayerPrefs.GetString(idCardPrefName).Substring(6, 8),
+                        "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture); //获取身份证年月日
                     startTime = DateTime.Now;
 
-                    if (startTime.Year - birthday_year < 18) //如果小于18岁则为年轻人
+                    if (startTime.AddYears(-18) < birthday) //如果小于18岁则为年轻人
                     {
                         isYoung = true;
                         PlayerPrefs.SetInt(autiAddictionStatePrefName, 1);
@@ -298,13 +299,11 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
                         UIManager.Instance.ShowTips("验证成功");
                     }
 
-                    UIManager.Instance.HideLoading();
                     UIManager.Instance.ShowTips("验证成功");
                     PlayerPrefs.SetString(cpUidPrefName, "");
                 }
                 else if (data.head.responseCode.Equals("30407")) //已有临时id
                 {
-                    UIManager.Instance.HideLoading();
                     UIManager.Instance.ShowTips("此次验证成功");
                     PlayerPrefs.SetString(cpUidPrefName, cpUid);
                 }

@@ -37,7 +37,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly string url;
@@ -58,6 +58,11 @@ namespace UnityEngine.Networking
         {
             request = Task.Run(() => http.GetAsync(url));
             return new UnityWebRequestAsyncOperation(this);
+        }
+
+        public void Dispose()
+        {
+            if (request != null && request.IsCompletedSuccessfully) request.Result.Dispose();
         }
 
         internal bool Poll()

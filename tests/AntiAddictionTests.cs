@@ -14,6 +14,9 @@ public class AntiAddictionTests : Scene
         manager = AntiAddictionManager.Instance;
     }
 
+    /// <summary>An id card whose holder turns 18 tomorrow.</summary>
+    private static readonly string minorTurning18 = "110101" + DateTime.Now.AddDays(1).AddYears(-18).ToString("yyyyMMdd") + "001X";
+
     private void Authenticate(string cpUid, string idCard)
     {
         UIManager.Instance.HidePopup("Tips");
@@ -50,7 +53,7 @@ public class AntiAddictionTests : Scene
     [Fact]
     public void MinorIsYoungAndStateOneStaysYoung()
     {
-        Authenticate("m-1", "110101" + (DateTime.Now.Year - 10) + "0307001X");
+        Authenticate("m-1", minorTurning18);
         Assert.Equal(1, manager.getAntiAddictionState());
         Assert.True(Shown("验证成功，未成年人"));
         manager.isYoung = false;
@@ -64,6 +67,9 @@ public class AntiAddictionTests : Scene
         Authenticate("x-1", "12345");
         Assert.Equal("验证失败", Tips());
         Assert.Equal(0, manager.getAntiAddictionState());
+        PlayerPrefs.SetString(AntiAddictionManager.cpUidPrefName, "x-1");
+        manager.StartQuery();
+        Run(() => Popup("Loading") == null);
         manager.fcmUrl = manager.holidayUrl = "http://127.0.0.1:1/";
         Authenticate("x-1", "11010119900307001X");
         Assert.Equal("网络连接错误", Tips());
@@ -74,15 +80,15 @@ public class AntiAddictionTests : Scene
     [Fact]
     public void SecondAuthKeepsCpUidForALaterQuery()
     {
-        Authenticate("q-1", "11010119900307001X");
+        Authenticate("q-1", minorTurning18);
         manager.setAntiAddictionState(0);
-        Authenticate("q-1", "11010119900307001X");
+        Authenticate("q-1", minorTurning18);
         Assert.True(Shown("此次验证成功"));
         Assert.Equal("q1", PlayerPrefs.GetString(AntiAddictionManager.cpUidPrefName));
         manager.CheckAntiAddiction();
         Assert.NotNull(Popup("Loading"));
         Run(() => Popup("Loading") == null);
-        Assert.Equal(2, manager.getAntiAddictionState());
+        Assert.Equal(1, manager.getAntiAddictionState());
     }
 
     [Fact]
