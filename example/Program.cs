@@ -71,7 +71,7 @@ public static class Program
         Say($"button: {icon.button.LabelText}, interactable {icon.button.Interactable}; server friend state {nakama.FriendState(user.Id, found.id)} (1: invite sent)");
 
         Step("Shop preview");
-        GameDataManager.Instance.currentProductData.products.AddRange(new[] {"knight", "sword"});
+        GameDataManager.Instance.currentProductData.products.AddRange(new[] {"knight", "sword", "blue"});
         var shop = new GameObject("BalloonShopCreator").AddComponent<BalloonShopCreator>();
         GameEventMessage.SendEvent("UpdateCurrentCharacter");
         Say($"preview: {shop.characterObj.name} holding {shop.characterObj.GetComponent<BalloonPlayer>().weapon.name}");
@@ -109,7 +109,7 @@ public static class Program
         Engine.RunUntil(() => GameObject.FindGameObjectsWithTag("Player").Length == 4);
         var me = Singleton<BalloonManager>.Instance.myPlayer; 
         var bots = GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<BotBalloonPlayer>()).Where(b => b != null).ToArray();
-        Say($"in channel {TNet.TNManager.lastChannelID}: {me.displayName} and bots {string.Join(", ", bots.Select(b => b.displayName))}");
+        Say($"in channel {TNet.TNManager.lastChannelID}: {me.displayName} with {me.balloons.Count} {me.balloons[0].name} balloons and bots {string.Join(", ", bots.Select(b => b.displayName))}");
         Object.FindObjectOfType<VariableJoystick>().Horizontal = -1;
         Engine.Run(300);
         Say($"{me.displayName} at {me.transform.position}");

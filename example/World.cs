@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>The host's part: the assets of the build and the scenes a designer would have built in the editor.</summary>
 public static class World
 {
-    /// <summary>Registers the prefabs (characters, weapons, a balloon) and returns their products, with blank icons.</summary>
+    /// <summary>Registers the prefabs (characters, weapons, balloons) and returns their products, with blank icons.</summary>
     public static ProductData[] RegisterAssets()
     {
         return new[]
@@ -14,6 +14,7 @@ public static class World
             Product("sword", ProductCategory.Weapon, Body("Prefabs/Weapon/Sword", 0.5f)),
             Product("hammer", ProductCategory.Weapon, Body("Prefabs/Weapon/Hammer", 0.8f)),
             Product("red", ProductCategory.Balloon, Balloon("Prefabs/Balloon/Red")),
+            Product("blue", ProductCategory.Balloon, Balloon("Prefabs/Balloon/Blue")),
         };
     }
 

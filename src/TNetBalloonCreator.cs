@@ -41,11 +41,11 @@ public class TNetBalloonCreator : TNBehaviour
         {
             var name = !string.IsNullOrEmpty(Singleton<GameDataManager>.Instance.user.DisplayName) ? Singleton<GameDataManager>.Instance.user.DisplayName : Singleton<GameDataManager>.Instance.user.Username;
 
-            TNManager.Instantiate(channelID, "CreateBalloonPlayer", characterData.prefabPath, false, Singleton<GameDataManager>.Instance.user.Username, name, weaponData.prefabPath,balloonPrefabPath,3,false,0,0);
+            TNManager.Instantiate(channelID, "CreateBalloonPlayer", characterData.prefabPath, false, Singleton<GameDataManager>.Instance.user.Username, name, weaponData.prefabPath,balloonData != null ? balloonData.prefabPath : balloonPrefabPath,3,false,0,0);
 
             gameObject.GetOrAddComponent<ObservableUpdateTrigger>().UpdateAsObservable().SampleFrame(30).Subscribe(x =>
             {
-                checkBot();
+                if (TNManager.IsHosting(channelID)) checkBot();
 
 
             });

@@ -288,6 +288,8 @@ namespace TNet
 
         public static Channel GetChannel(int channelID) => channels.FirstOrDefault(c => c.id == channelID);
         public static bool IsInChannel(int channelID) => GetChannel(channelID) != null;
+        /// <summary>The channel's host is the player who has been in it longest.</summary>
+        public static bool IsHosting(int channelID) => GetChannel(channelID)?.players.FirstOrDefault() == me;
         public static List<Player> GetPlayers(int channelID) => new List<Player>(GetChannel(channelID)?.players ?? new List<Player>());
 
         public static void GetChannelList(GameClient.OnGetChannels callback)

@@ -89,9 +89,9 @@ public class MatchTests : Scene
     [Fact]
     public void CreatorSpawnsPlayerAndBotsAndRemovesSurplusBot()
     {
-        var me = Match("knight", "sword");
+        var me = Match("knight", "sword", "blue");
         Assert.Equal(GameDataManager.Instance.user.Username, me.displayName);
-        Assert.Equal((me.displayName, "Sword", 3), (me.name, me.weapon.name, me.balloons.Count));
+        Assert.Equal((me.displayName, "Sword", 3, "Blue"), (me.name, me.weapon.name, me.balloons.Count, me.balloons[0].name));
         Assert.Equal(2, me.transform.position.y);
         Assert.Equal(me.displayName, me.nameHud.GetComponent<Text>().text);
         Assert.Contains(me.transform, Object.FindObjectOfType<ProCamera2D>().CameraTargets);
@@ -110,6 +110,20 @@ public class MatchTests : Scene
         var me = Match();
         Assert.Equal("没有设置人物或装备", Tips());
         Assert.Equal("Sword", me.weapon.name);
+        Engine.Run(61);
+        Assert.Single(Players());
+    }
+
+    [Fact]
+    public void OnlyTheChannelHostSpawnsBots()
+    {
+        Login();
+        GameDataManager.Instance.currentProductData.products.AddRange(new[] {"knight", "sword"});
+        tnet.StartVirtualServer();
+        tnet.JoinQuickPlayChannel();
+        TNManager.GetChannel(TNManager.lastChannelID).players.Insert(0, new Player {id = 2, name = "host"});
+        World.MatchScene();
+        Run(() => BalloonManager.Instance.myPlayer != null);
         Engine.Run(61);
         Assert.Single(Players());
     }
