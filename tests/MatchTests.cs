@@ -117,15 +117,11 @@ public class MatchTests : Scene
     [Fact]
     public void OnlyTheChannelHostSpawnsBots()
     {
-        Login();
-        GameDataManager.Instance.currentProductData.products.AddRange(new[] {"knight", "sword"});
-        tnet.StartVirtualServer();
-        tnet.JoinQuickPlayChannel();
+        Match("knight", "sword");
         TNManager.GetChannel(TNManager.lastChannelID).players.Insert(0, new Player {id = 2, name = "host"});
-        World.MatchScene();
-        Run(() => BalloonManager.Instance.myPlayer != null);
+        TNet.UnityTools.DestroySelf(Players().First(p => p.GetComponent<BotBalloonPlayer>() != null));
         Engine.Run(61);
-        Assert.Single(Players());
+        Assert.Equal(3, Players().Length);
     }
 
     [Fact]
