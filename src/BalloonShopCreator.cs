@@ -41,7 +41,7 @@ public class BalloonShopCreator : MonoBehaviour
             productDic[data.category] = data;
 
         }
-        bool haveChaced = false;
+        bool haveChanged = false;
         if (productDic.TryGetValue(ProductCategory.Character, out var product))
         {
             if (!isLastProduct(product))
@@ -58,7 +58,7 @@ public class BalloonShopCreator : MonoBehaviour
                 characterObj.transform.localScale = Vector3.one * 1.44f;
                 lastProductDic[product.category] = product;
 
-                haveChaced = true;
+                haveChanged = true;
             }
 
         }
@@ -74,17 +74,17 @@ public class BalloonShopCreator : MonoBehaviour
         }
 
 
-        if (productDic.TryGetValue(ProductCategory.Weapon, out var product1))
+        if (productDic.TryGetValue(ProductCategory.Weapon, out var weaponProduct))
         {
-            if (!isLastProduct(product1) || haveChaced)
+            if (!isLastProduct(weaponProduct) || haveChanged)
             {
-                var itemAsset = Resources.Load(product1.prefabPath);
-                var fxxker = Instantiate(itemAsset, transform.position, Quaternion.Euler(new Vector3(0, 0, -60))) as GameObject;
-                fxxker.transform.localScale = Vector3.one * 1.44f;
-                var fx = characterObj.GetOrAddComponent<BalloonPlayer>();
-                fx.DestoryWeapon();
-                fx.SetWeapon(fxxker.GetComponent<Rigidbody2D>());
-                lastProductDic[product1.category] = product1;
+                var itemAsset = Resources.Load(weaponProduct.prefabPath);
+                var weaponObj = Instantiate(itemAsset, transform.position, Quaternion.Euler(new Vector3(0, 0, -60))) as GameObject;
+                weaponObj.transform.localScale = Vector3.one * 1.44f;
+                var player = characterObj.GetOrAddComponent<BalloonPlayer>();
+                player.DestoryWeapon();
+                player.SetWeapon(weaponObj.GetComponent<Rigidbody2D>());
+                lastProductDic[weaponProduct.category] = weaponProduct;
             }
 
 

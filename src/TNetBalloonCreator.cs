@@ -117,30 +117,30 @@ public class TNetBalloonCreator : TNBehaviour
         go.tag = "Player";
 
         go.transform.position = position;
-        TNetBalloonPlayer fxxker = null;
+        TNetBalloonPlayer player = null;
         if (!isBot)
         {
-            fxxker = go.AddComponent<TNetBalloonPlayer>();
+            player = go.AddComponent<TNetBalloonPlayer>();
         }
         else
         {
-            fxxker = go.AddComponent<BotBalloonPlayer>();
+            player = go.AddComponent<BotBalloonPlayer>();
         }
-        var childOb = Instantiate(Resources.Load(weaponPath), position, Quaternion.Euler(new Vector3(0, 0, -60)), go.transform) as GameObject;
-        var item = childOb.GetOrAddComponent<BalloonWeapon>();
-        item.player = fxxker;
-        fxxker.SetWeapon(childOb.GetComponent<Rigidbody2D>());
+        var weaponObj = Instantiate(Resources.Load(weaponPath), position, Quaternion.Euler(new Vector3(0, 0, -60)), go.transform) as GameObject;
+        var item = weaponObj.GetOrAddComponent<BalloonWeapon>();
+        item.player = player;
+        player.SetWeapon(weaponObj.GetComponent<Rigidbody2D>());
         var itemAsset = Resources.Load(balloonPath);
         for (int i = 0; i < balloonCount; i++)
         {
             var balloon = Instantiate(itemAsset, position, Quaternion.Euler(new Vector3(0, 0, 0)), go.transform) as GameObject;
-            fxxker.AddBalloon(balloon.GetComponent<Rigidbody2D>());
+            player.AddBalloon(balloon.GetComponent<Rigidbody2D>());
         }
 
-        fxxker.name = name;
-        fxxker.displayName=displayName;
+        player.name = name;
+        player.displayName=displayName;
 
-        fxxker.SetScore(score,kill);
+        player.SetScore(score,kill);
 
         return go;
     }

@@ -129,13 +129,13 @@ public class TNetBalloonPlayer : BalloonPlayer
     [TNet.RFC]
     protected void BeKilled(uint killerId)
     {
-        TNObject fxxker = TNObject.Find(tno.channelID, killerId);
-        if (fxxker != null)
+        TNObject killer = TNObject.Find(tno.channelID, killerId);
+        if (killer != null)
         {
-            if (fxxker.isMine)
+            if (killer.isMine)
             {
-                var player = fxxker.GetComponent<TNetBalloonPlayer>();
-                fxxker.Send("SetScore", Target.AllSaved,player.score+10+Mathf.RoundToInt(score*0.1f),player.kill+1);
+                var player = killer.GetComponent<TNetBalloonPlayer>();
+                killer.Send("SetScore", Target.AllSaved,player.score+10+Mathf.RoundToInt(score*0.1f),player.kill+1);
             }
         }
         if (tno.isMine)
