@@ -59,7 +59,7 @@ public static class World
         var config = go.AddComponent<BalloonConfig>();
         config.products = products;
         config.playSceneData = new[] {new PlaySceneData {sceneName = "Sky", playerLimit = playerLimit}};
-        return ((GameObject)Object.Instantiate(go)).GetComponent<BalloonConfig>();
+        return Object.Instantiate(go).GetComponent<BalloonConfig>();
     }
 
     /// <summary>The match scene: camera, joystick, spawn points, kill zones and the creator.</summary>

@@ -180,7 +180,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
         System.DateTime startTime = DateTime.Now;
         startTime = startTime.ToUniversalTime();
         //获取当前时间戳
-        long timestamp = (startTime.Ticks - 621355968000000000L) / 10000; //毫秒
+        long timestamp = (startTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond; //毫秒
         Debug.Log(timestamp);
         Debug.Log(GameUtil.NewGuid());
         string hash = GetMD5Hash(bizId + timestamp + key);
@@ -258,7 +258,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
         System.DateTime startTime = DateTime.Now;
         startTime = startTime.ToUniversalTime();
         //获取当前时间戳
-        long timestamp = (startTime.Ticks - 621355968000000000L) / 10000; //毫秒
+        long timestamp = (startTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond; //毫秒
         Debug.Log(timestamp);
         Debug.Log(GameUtil.NewGuid());
         string hash = GetMD5Hash(bizId + timestamp + key);

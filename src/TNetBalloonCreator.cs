@@ -62,7 +62,6 @@ public class TNetBalloonCreator : TNBehaviour
             return;
         }
         int num = channel.playerLimit - objs.Length;
-        var players = TNManager.players;
 
         if (num > 0)
         {
@@ -74,14 +73,14 @@ public class TNetBalloonCreator : TNBehaviour
                 var path = characterData.prefabPath;
                 var weaponPath = weaponData.prefabPath;
                 var balloonPath = balloonData.prefabPath;
-                var sc = 0;
+                var score = 0;
                 if(objs.Length<=1){
-                    sc = Random.Range(10, 100);
+                    score = Random.Range(10, 100);
                 }
-                int kill = Mathf.FloorToInt(sc);
+                int kill = score;
                 var name = NameUtils.GenerateName();
 
-                TNManager.Instantiate(channelID, "CreateBalloonPlayer", path, true, name, name, weaponPath,balloonPath,3,true,sc,kill);
+                TNManager.Instantiate(channelID, "CreateBalloonPlayer", path, true, name, name, weaponPath,balloonPath,3,true,score,kill);
 
 
             }
@@ -133,7 +132,7 @@ public class TNetBalloonCreator : TNBehaviour
         var itemAsset = Resources.Load(balloonPath);
         for (int i = 0; i < balloonCount; i++)
         {
-            var balloon = Instantiate(itemAsset, position, Quaternion.Euler(new Vector3(0, 0, 0)), go.transform) as GameObject;
+            var balloon = Instantiate(itemAsset, position, Quaternion.identity, go.transform) as GameObject;
             player.AddBalloon(balloon.GetComponent<Rigidbody2D>());
         }
 

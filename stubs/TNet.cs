@@ -160,7 +160,6 @@ namespace TNet
         public static List<Channel> channels { get; } = new List<Channel>();
         public static int playerID => me.id;
         internal static int creatingChannelID;
-        public static List<Player> players => new List<Player>(channels.SelectMany(c => c.players).Where(p => p != me).Distinct());
 
         /// <summary>Connects to the server started in this process.</summary>
         public static void Connect()
