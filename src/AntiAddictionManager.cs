@@ -319,8 +319,7 @@ public class AntiAddictionManager : Singleton<AntiAddictionManager>
     public string removeChar(string str, char remove)
     {
         var ncs = new StringBuilder();
-        var cs = str.ToCharArray();
-        foreach (var c in cs)
+        foreach (var c in str)
         {
             if (!c.Equals(remove))
             {
